@@ -1,0 +1,37 @@
+using System;
+using DaldaNor.Models;
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+
+namespace DaldaNor
+{
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+    public partial class TodoListPage : ContentPage
+    {
+        public TodoListPage()
+        {
+            try
+            {
+                InitializeComponent();
+                btnGo.Clicked += BtnGo_Clicked;
+            }
+            catch(Exception ex)
+            {
+                App.masterPage.SetStatusMessage(ex.Message, true, ex);
+            }
+        }
+        private async void BtnGo_Clicked(object sender, EventArgs e)
+        {
+            try
+            {
+                var ContentPage = new MapPage();
+                App.masterPage.SetPageMenu(ContentPage.GetType(), ContentPage);
+                await App.masterPage.OpenDetailContentPageAsync(ContentPage, true);
+            }
+            catch(Exception ex)
+            {
+                App.masterPage.SetStatusMessage(ex.Message, true, ex);
+            }
+        }
+    }
+}

@@ -171,6 +171,7 @@ namespace DaldaNor
                 IsServerBinded = Settings.ServerURL == "" ? false : true;
 
                 DeviceDisplay.MainDisplayInfoChanged += DeviceDisplay_MainDisplayInfoChanged;
+                Connectivity.ConnectivityChanged += HandleConnectivityChanged;
 
                 // Registration happens before MainPage is created, ahead of any Syncfusion
                 // control.

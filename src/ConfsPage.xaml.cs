@@ -1,4 +1,3 @@
-using DaldaNor.Controllers;
 using DaldaNor.Helpers;
 using DaldaNor.Interfaces;
 using DaldaNor.Resx;

@@ -2,6 +2,7 @@ using System;
 using System.Threading.Tasks;
 using System.IO;
 using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
 using DaldaNor.Models;
 using DaldaNor.Interfaces;
 using DaldaNor.XAML;
@@ -378,7 +379,7 @@ namespace DaldaNor
                 App.masterPage.SetStatusMessage(ex.Message, true, ex);
             }
         }
-        public void SetStatusMessage(string s, bool blnError, Exception ex)
+        public void SetStatusMessage(string s, bool blnError, Exception ex = null)
         {
             Device.BeginInvokeOnMainThread(() =>
             {
@@ -479,7 +480,10 @@ namespace DaldaNor
                 }
 
                 // ordonne les niveaux selon le champ display order de extendedproperty
+                // après les ajouts et retraits mis en file ci-dessus, sur le thread principal
                 blnScheduleSort = true;
+                Device.BeginInvokeOnMainThread(() =>
+                {
                 while (blnScheduleSort)
                 {
                     blnScheduleSort = false;
@@ -489,14 +493,12 @@ namespace DaldaNor
                             break;
                         if (App.arrMasterPageNiveauItems[i].DisplayOrder < App.arrMasterPageNiveauItems[i - 1].DisplayOrder)
                         {
-                            Device.BeginInvokeOnMainThread(() =>
-                            {
-                                App.arrMasterPageNiveauItems.Move(i, i - 1);
-                            });
+                            App.arrMasterPageNiveauItems.Move(i, i - 1);
                             blnScheduleSort = true;  // <<<< Si il y a eu tri il faut recommencer du début.
                         }
                     }
                 }
+                });
 
             }
             catch (Exception ex)

@@ -558,14 +558,14 @@ namespace DaldaNor.Models
                     var rslt1 = await App.planManager.GetAllDeletedUsagers(intMaxUpdateId);
                     foreach (var usager in rslt1)
                     {
-                        if (App.planRepository.GetUsager(usager.UsagerGuid) != null)
+                        if (App.planRepository.GetUsager(usager.UsagerGuid, usager.UsagerId) != null)
                             App.planRepository.DeleteUsager(usager);
                     };
 
                     var rslt = await App.planManager.GetAllUsager(intMaxUpdateId);
                     foreach (var usager in rslt)
                     {
-                        if (App.planRepository.GetUsager(usager.UsagerGuid) != null)
+                        if (App.planRepository.GetUsager(usager.UsagerGuid, usager.UsagerId) != null)
                             App.planRepository.SaveUsager(usager);
                         else
                             App.planRepository.AddNewUsager(usager);

@@ -52,6 +52,7 @@ namespace DaldaNor.XAML
         {
             List<string> lstTypes = App.planRepository.GetDistinctProcedureTypes();
             List<Procedure> lstProcedures = null;
+            accordion.Items.Clear();
             for (int i = 0; i < lstTypes.Count; i++)
             {
                 lstProcedures = App.planRepository.GetProcedureByTypes(lstTypes[i].ToString()); //Obtenir la liste des Procedures

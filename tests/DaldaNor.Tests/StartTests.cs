@@ -1,0 +1,26 @@
+using Xunit;
+
+namespace DaldaNor.Tests
+{
+    public class StartTests
+    {
+        [Fact]
+        public void TheHeadStartsTheAppWithItsMenuSettingsAndQuit()
+        {
+            using (AppSession app = new AppSession())
+            {
+                string menu = app.Do("menu");
+                Assert.Matches(@"Devis[\s\S]*Procédures[\s\S]*Rapports[\s\S]*Plans[\s\S]*Connexion[\s\S]*Paramètres \| fas-broadcast-tower \{Red\}[\s\S]*Quitter", menu);
+
+                string settings = app.Do("tap Paramètres");
+                Assert.Contains("=== Paramètres (ConfsPage)", settings);
+                Assert.Contains("Enregistrer", settings);
+                Assert.Contains("Actualiser", settings);
+                Assert.DoesNotContain("ConfsPage", app.Do("back"));
+
+                app.Do("tap Quitter");
+                Assert.True(app.Host.Quitting);
+            }
+        }
+    }
+}

@@ -1,0 +1,65 @@
+using System.IO;
+using System.Linq;
+using System.Text.Json.Nodes;
+using Xunit;
+
+namespace DaldaNor.Tests
+{
+    public class SyncTests
+    {
+        static readonly JsonArray Users = BackOffice.TwoUsers();
+
+        static JsonObject Data(int plans, int devis)
+        {
+            return BackOffice.Data(
+                plans: new JsonArray(Enumerable.Range(1, plans).Select(i => (JsonNode)BackOffice.Plan(i)).ToArray()),
+                devis: new JsonArray(Enumerable.Range(1, devis).Select(i => (JsonNode)BackOffice.Document("devis", i, "Toiture")).ToArray()),
+                procedures: new JsonArray(BackOffice.Document("procedure", 1, "Sécurité")),
+                rapports: new JsonArray(BackOffice.Document("rapport", 1, "Mensuel")),
+                niveaux: new JsonArray(BackOffice.Niveau(1, "RDC", "1"), BackOffice.Niveau(2, "ETAGE", "2")),
+                usagers: (JsonArray)Users.DeepClone());
+        }
+
+        [Fact]
+        public void ThePingSyncsEverythingAndALaterSyncDeletesWhatTheServerRemoved()
+        {
+            using (BackOffice server = new BackOffice(Data(3, 2)))
+            using (AppSession app = new AppSession(server.Address))
+            {
+                // the 10 s ping finds the server, turns the indicator green and syncs
+                app.Do("wait 11");
+                Assert.Contains("Paramètres | fas-wifi {Green}", app.Do("menu"));
+                app.WaitForStatus("Dernière mise à jour");
+                Assert.Contains(Resx.AppResource.strCheckingUpdate, app.Statuses);
+                Assert.Contains(Resx.AppResource.strUpdateCompletedPlans, app.Statuses);
+
+                Assert.Equal(3, App.planRepository.GetAllPlan().Count);
+                Assert.Equal(2, App.planRepository.GetAllDevis().Count);
+                Assert.Single(App.planRepository.GetAllProcedures());
+                Assert.Single(App.planRepository.GetAllRapports());
+                Assert.Equal(2, App.planRepository.GetAllNiveau().Count);
+                Assert.Equal(2, App.planRepository.GetAllUsager().Count);
+                foreach (string file in new[] { "plan-1.pdf", "plan-3.pdf", "devis-2.pdf", "procedure-1.pdf", "rapport-1.pdf" })
+                    Assert.True(File.Exists(app.File("documents", file)), file);
+                AppSession.WaitUntil(() => File.Exists(app.File("cartes", "RDC.jpg")) && File.Exists(app.File("cartes", "ETAGE.jpg")));
+
+                // removed on the server: the last plan and quote, and a user deleted by another device
+                server.Restart(Data(2, 1));
+                server.Post("/NUsager/DeleteUsager", (JsonObject)server.Get("/NUsager/GetUsagersBorne?UpdateId=1")[0]);
+                app.Sync();
+                Assert.Equal(2, App.planRepository.GetAllPlan().Count);
+                Assert.Single(App.planRepository.GetAllDevis());
+                Assert.False(File.Exists(app.File("documents", "plan-3.pdf")));
+                Assert.False(File.Exists(app.File("documents", "devis-2.pdf")));
+                Assert.Null(App.planRepository.GetUsager("user@test.example"));
+                Assert.NotNull(App.planRepository.GetUsager("admin@test.example"));
+
+                // server down: red indicator, the cache stays
+                server.Stop();
+                Assert.False(app.Ui(() => App.IsServerReachable()).Result);
+                Assert.Contains("Paramètres | fas-broadcast-tower {Red}", app.Do("menu"));
+                Assert.Equal(2, App.planRepository.GetAllPlan().Count);
+            }
+        }
+    }
+}

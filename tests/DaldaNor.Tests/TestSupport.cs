@@ -50,6 +50,17 @@ namespace DaldaNor.Tests
             return Host.Execute(command);
         }
 
+        /// <summary>
+        /// Connexion in the menu, then the login page's fields and button.
+        /// </summary>
+        public string Login(string email, string password)
+        {
+            Do("tap Connexion");
+            Do("type Courriel " + email);
+            Do("type \"Mot de passe\" " + password);
+            return Do("tap Connexion");
+        }
+
         public T Ui<T>(Func<T> action)
         {
             return TerminalPlatform.Invoke(action);

@@ -55,9 +55,9 @@ namespace DaldaNor.Tests
         /// </summary>
         public string Login(string email, string password)
         {
-            Do("tap Connexion");
-            Do("type Courriel " + email);
-            Do("type \"Mot de passe\" " + password);
+            Do("tap \"fas-sign-in-alt | Connexion\"");
+            Do("type 2 " + email);
+            Do("type 3 " + password);
             return Do("tap Connexion");
         }
 
@@ -104,9 +104,15 @@ namespace DaldaNor.Tests
             }
         }
 
+        /// <summary>
+        /// The pages shown disappear, as when the app closes, so that they stop answering the
+        /// toolbar's messages of the next session.
+        /// </summary>
         public void Dispose()
         {
             MessagingCenter.Unsubscribe<MasterPage, string>(this, "OnStatus");
+            Ui(() => Application.Current.MainPage = new ContentPage());
+            Do("show");
         }
     }
 

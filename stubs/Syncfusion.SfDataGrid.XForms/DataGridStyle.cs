@@ -11,19 +11,9 @@ namespace Syncfusion.SfDataGrid.XForms
             return Color.LightGray;
         }
 
-        public virtual Color GetHeaderForegroundColor()
-        {
-            return Color.Black;
-        }
-
         public virtual Color GetRecordBackgroundColor()
         {
             return Color.White;
-        }
-
-        public virtual Color GetRecordForegroundColor()
-        {
-            return Color.Black;
         }
 
         public virtual Color GetAlternatingRowBackgroundColor()
@@ -34,11 +24,6 @@ namespace Syncfusion.SfDataGrid.XForms
         public virtual Color GetSelectionBackgroundColor()
         {
             return Color.LightSkyBlue;
-        }
-
-        public virtual Color GetSelectionForegroundColor()
-        {
-            return Color.Black;
         }
     }
 }

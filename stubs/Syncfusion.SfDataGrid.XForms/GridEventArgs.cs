@@ -38,7 +38,7 @@ namespace Syncfusion.SfDataGrid.XForms
     }
 
     /// <summary>
-    /// Asks for a record cell's colours. A handler that sets them must also set Handled.
+    /// Asks for a record cell's background colour. A handler that sets it must also set Handled.
     /// </summary>
     public class QueryCellStyleEventArgs : EventArgs
     {
@@ -62,8 +62,6 @@ namespace Syncfusion.SfDataGrid.XForms
         public object CellValue { get; }
 
         public Color BackgroundColor { get; set; } = Color.Default;
-
-        public Color ForegroundColor { get; set; } = Color.Default;
 
         public bool Handled { get; set; }
     }

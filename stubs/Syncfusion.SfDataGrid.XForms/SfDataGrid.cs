@@ -216,7 +216,6 @@ namespace Syncfusion.SfDataGrid.XForms
                 Label label = new Label
                 {
                     Text = columns[i].HeaderText,
-                    TextColor = gridStyle.GetHeaderForegroundColor(),
                     HorizontalTextAlignment = columns[i].TextAlignment,
                     VerticalTextAlignment = TextAlignment.Center
                 };
@@ -233,7 +232,6 @@ namespace Syncfusion.SfDataGrid.XForms
             row.BindingContext = item;
 
             bool selected = selectedItems.Contains(item);
-            Color textColor = selected ? gridStyle.GetSelectionForegroundColor() : gridStyle.GetRecordForegroundColor();
             if (selected)
             {
                 row.BackgroundColor = gridStyle.GetSelectionBackgroundColor();
@@ -256,7 +254,6 @@ namespace Syncfusion.SfDataGrid.XForms
                 Label label = new Label
                 {
                     Text = Format(value),
-                    TextColor = style.Handled && style.ForegroundColor != Color.Default ? style.ForegroundColor : textColor,
                     HorizontalTextAlignment = columns[i].TextAlignment,
                     VerticalTextAlignment = TextAlignment.Center
                 };

@@ -57,7 +57,7 @@ namespace DaldaNor
         {
             if (Count < lstPlans.Count)
             {
-                for (int i = Count, last = Count + nbrItem; i <= last; i++)
+                for (int i = Count, last = Count + nbrItem; i < last; i++)
                 {
                     if (i == this.lstPlans.Count)
                     {

@@ -15,7 +15,7 @@ namespace DaldaNor.Tests
         [Fact]
         public void TheGridShowsTwentyPlansLoadsMoreFiltersAndOpensAPlan()
         {
-            JsonArray plans = new JsonArray(Enumerable.Range(1, 25).Select(i => (JsonNode)BackOffice.Plan(i, i % 5 == 0 ? "Dupont" : "Tremblay")).ToArray());
+            JsonArray plans = new JsonArray(Enumerable.Range(1, 45).Select(i => (JsonNode)BackOffice.Plan(i, i % 5 == 0 ? "Dupont" : "Tremblay")).ToArray());
             using (BackOffice server = new BackOffice(BackOffice.Data(plans: plans)))
             using (AppSession app = new AppSession(server.Address))
             {
@@ -25,16 +25,30 @@ namespace DaldaNor.Tests
                 Assert.Equal(20, Rows(screen));
 
                 app.Do("tap Load more");
-                Assert.Equal(25, Rows(app.Do("wait 6")));
+                // the next twenty
+                Assert.Equal(40, Rows(app.Do("wait 6")));
 
                 screen = app.Do("type 1 Dupont");
-                Assert.Equal(5, Rows(screen));
+                Assert.Equal(8, Rows(screen));
                 Assert.DoesNotContain("Tremblay", screen);
-                Assert.Equal(25, Rows(app.Do("type 1")));
+                Assert.Equal(40, Rows(app.Do("type 1")));
 
                 screen = app.Do("tap plan-7.pdf");
                 Assert.Contains("=== plan-7.pdf (PDFsPage) ===", screen);
                 Assert.Contains("2 pages", screen);
+            }
+        }
+
+        [Fact]
+        public void ActualiserSyncsAndTheGridShowsTheNewPlans()
+        {
+            using (BackOffice server = new BackOffice(BackOffice.Data(plans: new JsonArray(BackOffice.Plan(1), BackOffice.Plan(2)))))
+            using (AppSession app = new AppSession(server.Address))
+            {
+                app.Sync();
+                Assert.Equal(2, Rows(app.Do("tap Plans")));
+                server.Restart(BackOffice.Data(plans: new JsonArray(BackOffice.Plan(1), BackOffice.Plan(2), BackOffice.Plan(3))));
+                Assert.Equal(3, Rows(app.SyncBy("tap Actualiser")));
             }
         }
     }

@@ -42,9 +42,8 @@ namespace DaldaNor.Tests
                 string screen = app.Do("tap Tester");
                 Assert.Matches(@"fas-check \{Green\}\n.*" + Resx.AppResource.strValidationSuccessfull, screen);
                 Assert.Contains("switch: off", screen);
-                app.Do("tap Enregistrer");
+                app.SyncBy("tap Enregistrer");
                 Assert.Equal(server.Address, Settings.ServerURL);
-                app.WaitForStatus("Dernière mise à jour");
                 Assert.Equal(2, App.planRepository.GetAllPlan().Count);
             }
         }

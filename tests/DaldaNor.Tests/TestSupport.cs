@@ -87,6 +87,17 @@ namespace DaldaNor.Tests
             WaitForStatus(Resx.AppResource.strLastUpdate.Split('{')[0]);
         }
 
+        /// <summary>
+        /// Runs a command that syncs, waits for the last-update message and shows the page.
+        /// </summary>
+        public string SyncBy(string command)
+        {
+            lock (statuses) statuses.Clear();
+            Do(command);
+            WaitForStatus(Resx.AppResource.strLastUpdate.Split('{')[0]);
+            return Do("show");
+        }
+
         public void WaitForStatus(string start)
         {
             WaitUntil(() => Statuses.Any(s => s.StartsWith(start)), 30);

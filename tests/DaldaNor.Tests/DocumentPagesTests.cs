@@ -1,5 +1,6 @@
 using System.IO;
 using System.Text.Json.Nodes;
+using System.Text.RegularExpressions;
 using Xunit;
 
 namespace DaldaNor.Tests
@@ -33,6 +34,13 @@ namespace DaldaNor.Tests
                 Assert.True(File.Exists(app.File("documents", "devis-3.pdf")));
 
                 Assert.Matches(@"Sécurité[\s\S]*procedure-2\.pdf[\s\S]*Entretien[\s\S]*procedure-3\.pdf", app.Do("tap Procédures"));
+                // a sync while the page is shown rebuilds it once
+                JsonObject more = Data();
+                ((JsonArray)more["Procedures"]).Add(BackOffice.Document("procedure", 4, "Entretien"));
+                server.Restart(more);
+                string procedures = app.SyncBy("tap Actualiser");
+                Assert.Single(Regex.Matches(procedures, "label: Sécurité"));
+                Assert.Matches(@"Entretien[\s\S]*procedure-3\.pdf[\s\S]*procedure-4\.pdf", procedures);
                 Assert.Contains("=== procedure-2.pdf (PDFsPage) ===", app.Do("tap procedure-2.pdf"));
                 Assert.Matches(@"Mensuel[\s\S]*rapport-1\.pdf", app.Do("tap Rapports"));
                 Assert.Contains("=== rapport-1.pdf (PDFsPage) ===", app.Do("tap rapport-1.pdf"));

@@ -154,7 +154,7 @@ namespace DaldaNor
                 {
                     string[] strMessage = args.Split('|');
                     this.statusMessage.Text = strMessage[0];
-                    if (strMessage[1] == "true")
+                    if (strMessage[1] == "True")
                     {
                         this.statusMessage.TextColor = Color.Red;
                     }

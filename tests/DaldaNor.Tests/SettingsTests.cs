@@ -91,6 +91,7 @@ namespace DaldaNor.Tests
 
                 app.Ui(() => { App.masterPage.SetStatusMessage("Erreur de test", true, new InvalidOperationException("boom")); return 0; });
                 AppSession.WaitUntil(() => File.Exists(app.File("log.txt")));
+                Assert.Contains("label: Erreur de test {Red}", app.Do("show"));
                 Assert.Contains("Erreur de test", app.Do("tap \"Voir le journal\""));
                 app.Do("back");
                 app.Do("tap \"Vider le journal\"");

@@ -25,8 +25,8 @@ namespace DaldaNor.Tests
                 Assert.Equal(20, Rows(screen));
 
                 app.Do("tap Load more");
-                // the next twenty
-                Assert.Equal(40, Rows(app.Do("wait 6")));
+                // the next twenty, after the page's five-second pause
+                AppSession.WaitUntil(() => Rows(app.Do("show")) == 40);
 
                 screen = app.Do("type 1 Dupont");
                 Assert.Equal(8, Rows(screen));

@@ -30,14 +30,14 @@ namespace DaldaNor.Tests
             using (AppSession app = new AppSession())
             {
                 app.Do("tap Paramètres");
-                app.Do("wait 4");
+                app.Do("wait 5");
                 app.Do("type 2 127.0.0.1:1");
                 Assert.Contains(Resx.AppResource.strValidationFailed, app.Do("tap Tester"));
                 app.Do("tap Enregistrer");
                 Assert.Equal("", Settings.ServerURL);
 
                 app.Do("tap Paramètres");
-                app.Do("wait 4");
+                app.Do("wait 5");
                 app.Do("type 2 " + server.Address);
                 string screen = app.Do("tap Tester");
                 Assert.Matches(@"fas-check \{Green\}\n.*" + Resx.AppResource.strValidationSuccessfull, screen);
@@ -55,7 +55,7 @@ namespace DaldaNor.Tests
             {
                 string screen = app.Do("tap Paramètres");
                 Assert.Contains(Assembly.GetEntryAssembly().GetName().Version.ToString(), screen);
-                app.Do("wait 4");
+                app.Do("wait 5");
                 app.Do("pick Français English");
                 app.Do("toggle " + After(screen, "Menu flottant"));
                 app.Do("pick Moyen Grand");

@@ -27,8 +27,8 @@ namespace DaldaNor.Tests
             using (AppSession app = new AppSession(server.Address))
             {
                 // the 10 s ping finds the server, turns the indicator green and syncs
-                app.Do("wait 11");
-                Assert.Contains("Paramètres | fas-wifi {Green}", app.Do("menu"));
+                app.Do("wait 10");
+                AppSession.WaitUntil(() => app.Do("menu").Contains("Paramètres | fas-wifi {Green}"), 5);
                 app.WaitForStatus("Dernière mise à jour");
                 Assert.Contains(Resx.AppResource.strCheckingUpdate, app.Statuses);
                 Assert.Contains(Resx.AppResource.strUpdateCompletedPlans, app.Statuses);

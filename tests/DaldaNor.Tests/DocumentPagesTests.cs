@@ -28,7 +28,7 @@ namespace DaldaNor.Tests
                 Assert.Matches(@"Toiture[\s\S]*devis description 1[\s\S]*devis-2\.pdf[\s\S]*Fondation[\s\S]*devis-3\.pdf", screen);
                 // a quote not cached yet is downloaded first
                 File.Delete(app.File("documents", "devis-3.pdf"));
-                screen = app.Do("tap devis-3.pdf");
+                screen = app.Do("tap devis-3.pdf", "2 pages");
                 Assert.Contains("=== devis-3.pdf (PDFsPage) ===", screen);
                 Assert.Contains("2 pages", screen);
                 Assert.True(File.Exists(app.File("documents", "devis-3.pdf")));
@@ -49,7 +49,7 @@ namespace DaldaNor.Tests
                 server.Stop();
                 File.Delete(app.File("documents", "devis-1.pdf"));
                 app.Do("tap Devis");
-                Assert.Contains(Resx.AppResource.strMsgServerUnavailableDocumentError, app.Do("tap devis-1.pdf"));
+                Assert.Contains(Resx.AppResource.strMsgServerUnavailableDocumentError, app.Do("tap devis-1.pdf", Resx.AppResource.strMsgServerUnavailableDocumentError));
             }
         }
 

@@ -24,7 +24,7 @@ namespace DaldaNor.Tests
                 app.Sync();
                 Assert.Matches(@"\| D\n.*\| B\n.*\| A\n", app.Do("menu"));
 
-                string map = app.Do("tap \"fas-map-marked-alt | B\"");
+                string map = app.Do("tap \"fas-map-marked-alt | B\"", "MapPage");
                 Assert.Contains("=== B (MapPage) ===", map);
                 Assert.Contains(Path.Combine("cartes", "B.jpg"), map);
 
@@ -35,7 +35,7 @@ namespace DaldaNor.Tests
 
                 server.Stop();
                 File.Delete(app.File("cartes", "A.jpg"));
-                Assert.Contains(Resx.AppResource.strMsgServerUnavailableImageError, app.Do("tap \"fas-map-marked-alt | A\""));
+                Assert.Contains(Resx.AppResource.strMsgServerUnavailableImageError, app.Do("tap \"fas-map-marked-alt | A\"", Resx.AppResource.strMsgServerUnavailableImageError));
             }
         }
     }

@@ -46,7 +46,7 @@ namespace DaldaNor.Tests
                 app.Do("type Nom Nouveau");
                 app.Do("type Courriel nouveau@test.example");
                 app.Do("type \"Mot de passe\" secret1");
-                Assert.Contains("LoginPage", app.Do("tap Inscription"));
+                Assert.Contains("LoginPage", app.Do("tap Inscription", "LoginPage"));
                 Assert.Contains(server.Get("/NUsager/GetUsagersBorne?UpdateId=0"), u => (string)u["Email"] == "nouveau@test.example");
 
                 app.Do("type Courriel nouveau@test.example");

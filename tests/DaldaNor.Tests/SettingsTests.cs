@@ -32,14 +32,14 @@ namespace DaldaNor.Tests
                 app.Do("tap Paramètres");
                 app.Do("wait 5");
                 app.Do("type 2 127.0.0.1:1");
-                Assert.Contains(Resx.AppResource.strValidationFailed, app.Do("tap Tester"));
-                app.Do("tap Enregistrer");
+                Assert.Contains(Resx.AppResource.strValidationFailed, app.Do("tap Tester", Resx.AppResource.strValidationFailed));
+                app.Do("tap Enregistrer", "(PageOne)");
                 Assert.Equal("", Settings.ServerURL);
 
                 app.Do("tap Paramètres");
                 app.Do("wait 5");
                 app.Do("type 2 " + server.Address);
-                string screen = app.Do("tap Tester");
+                string screen = app.Do("tap Tester", Resx.AppResource.strValidationSuccessfull);
                 Assert.Matches(@"fas-check \{Green\}\n.*" + Resx.AppResource.strValidationSuccessfull, screen);
                 Assert.Contains("switch: off", screen);
                 app.SyncBy("tap Enregistrer");
@@ -59,7 +59,7 @@ namespace DaldaNor.Tests
                 app.Do("pick Français English");
                 app.Do("toggle " + After(screen, "Menu flottant"));
                 app.Do("pick Moyen Grand");
-                app.Do("tap Enregistrer");
+                app.Do("tap Enregistrer", "(PageOne)");
 
                 screen = app.Do("tap \"fas-cogs | Paramètres\"");
                 Assert.Contains("[t1] Save", screen);
@@ -98,7 +98,7 @@ namespace DaldaNor.Tests
                 Assert.Contains(Resx.AppResource.strNoLogs, app.Do("tap \"Voir le journal\""));
                 app.Do("back");
 
-                string policy = app.Do("tap \"Politique de confidentialité\"");
+                string policy = app.Do("tap \"Politique de confidentialité\"", "1 page");
                 Assert.Contains("=== politique.pdf (PDFsPage) ===", policy);
                 Assert.Contains("1 page", policy);
             }

@@ -51,6 +51,22 @@ namespace DaldaNor.Tests
         }
 
         /// <summary>
+        /// Runs a command whose work goes over the network, and shows the page again until it
+        /// holds text.
+        /// </summary>
+        public string Do(string command, string text)
+        {
+            string screen = Do(command);
+            DateTime end = DateTime.Now.AddSeconds(15);
+            while (!screen.Contains(text) && DateTime.Now < end)
+            {
+                Thread.Sleep(100);
+                screen = Do("show");
+            }
+            return screen;
+        }
+
+        /// <summary>
         /// Connexion in the menu, then the login page's fields and button.
         /// </summary>
         public string Login(string email, string password)

@@ -25,7 +25,7 @@ namespace DaldaNor.Tests
                 Assert.Contains("UsagerItemPage", profile);
                 Assert.Contains("\"Utilisateur\"", profile);
                 app.Do("type 3 nouveau1");
-                Assert.Contains("PlansPage", app.Do("tap Enregistrer"));
+                Assert.Contains("PlansPage", app.Do("tap Enregistrer", "PlansPage"));
                 Assert.Equal("nouveau1;0", MyEncryption.DecryptHash((string)OnServer(server, "user@test.example")["Hash"]));
 
                 app.Do("tap Déconnexion");
@@ -52,7 +52,7 @@ namespace DaldaNor.Tests
                 app.Do("type 1 Paul");
                 app.Do("type 2 paul@test.example");
                 app.Do("type 3 paul123");
-                Assert.Contains("Paul | paul@test.example", app.Do("tap Enregistrer"));
+                Assert.Contains("Paul | paul@test.example", app.Do("tap Enregistrer", "UsagersPage"));
                 Assert.Equal("paul123;0", MyEncryption.DecryptHash((string)OnServer(server, "paul@test.example")["Hash"]));
 
                 app.Do("tap Déconnexion");
@@ -62,7 +62,7 @@ namespace DaldaNor.Tests
                 app.Do("tap Plans");
                 app.Do("tap Utilisateurs");
                 Assert.Contains("UsagerItemPage", app.Do("tap \"Paul | paul@test.example\""));
-                Assert.DoesNotContain("paul@test.example", app.Do("tap Supprimer"));
+                Assert.DoesNotContain("paul@test.example", app.Do("tap Supprimer", "UsagersPage"));
                 Assert.Null(App.planRepository.GetUsager("paul@test.example"));
                 Assert.Null(OnServer(server, "paul@test.example"));
             }

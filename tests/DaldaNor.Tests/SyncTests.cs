@@ -30,8 +30,9 @@ namespace DaldaNor.Tests
                 app.Do("wait 10");
                 AppSession.WaitUntil(() => app.Do("menu").Contains("Paramètres | fas-wifi {Green}"), 5);
                 app.WaitForStatus("Dernière mise à jour");
-                Assert.Contains(Resx.AppResource.strCheckingUpdate, app.Statuses);
-                Assert.Contains(Resx.AppResource.strUpdateCompletedPlans, app.Statuses);
+                string statuses = string.Join(" / ", app.Statuses);
+                Assert.Contains(Resx.AppResource.strCheckingUpdate + " / " + Resx.AppResource.strCheckingUpdateUsers, statuses);
+                Assert.Contains(Resx.AppResource.strUpdateCompletedPlans + " / " + Resx.AppResource.strLastUpdate.Split('{')[0], statuses);
 
                 Assert.Equal(3, App.planRepository.GetAllPlan().Count);
                 Assert.Equal(2, App.planRepository.GetAllDevis().Count);

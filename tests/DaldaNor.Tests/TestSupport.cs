@@ -30,19 +30,22 @@ namespace DaldaNor.Tests
 
         public AppSession(string serverAddress = null, string data = null)
         {
+            // the sessions share this process: a sync still running from the last one ends first
+            WaitUntil(() => !App.IsUpdateRunning, 60);
+            TerminalPlatform.WaitIdle();
             Data = data ?? Path.Combine(Path.GetTempPath(), "daldanor-tests", Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(Data);
             Environment.SetEnvironmentVariable("XDG_DATA_HOME", Data);
             // a new process starts with these app-wide flags unset
-            App.IsLoggedIn = App.IsAdmin = App.IsManagementMode = App.IsConnected = App.IsUpdateRunning = false;
+            App.IsLoggedIn = App.IsAdmin = App.IsManagementMode = App.IsConnected = false;
             App.loggedUsager = null;
             if (serverAddress != null)
                 Settings.ServerURL = serverAddress;
-            Host = DaldaNor.Terminal.Program.Start();
             MessagingCenter.Subscribe<MasterPage, string>(this, "OnStatus", (sender, args) =>
             {
                 lock (statuses) statuses.Add(args.Split('|')[0]);
             });
+            Host = DaldaNor.Terminal.Program.Start();
         }
 
         public string Do(string command)

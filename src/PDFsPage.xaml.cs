@@ -157,7 +157,6 @@ namespace DaldaNor
                 MessagingCenter.Subscribe<MasterPage>(this, "OnDelete", (sender) =>
                 {
                     RemoveFromDisplay();
-                    MessagingCenter.Send(this, "OnPlanDeleted");
                 });
                 MessagingCenter.Subscribe<MasterPage>(this, "OnPrint", (sender) =>
                 {
@@ -250,6 +249,7 @@ namespace DaldaNor
                 {
                     await App.planManager.RemovePlanFromMap(App.selectedPlan);
                     App.planRepository.DeletePlan(App.selectedPlan);
+                    MessagingCenter.Send(this, "OnPlanDeleted");
                     App.masterPage.CheckForUpdate();
                     await Navigation.PopAsync();
                 }

@@ -46,6 +46,14 @@ namespace DaldaNor
                     this.BindingContext = planviewModel;
                 });
 
+                MessagingCenter.Subscribe<PDFsPage>(this, "OnPlanDeleted", sender =>
+                {
+                    plan = App.planRepository.GetAllPlan();
+                    planviewModel = new PlanViewModel(plan);
+
+                    this.BindingContext = planviewModel;
+                });
+
                 MessagingCenter.Subscribe<MasterPage, string>(this, "OnStatus", (sender, args) =>
                 {
                     string str = args;

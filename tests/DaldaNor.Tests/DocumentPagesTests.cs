@@ -10,7 +10,7 @@ namespace DaldaNor.Tests
         static JsonObject Data()
         {
             return BackOffice.Data(
-                plans: new JsonArray(BackOffice.Plan(1)),
+                plans: new JsonArray(BackOffice.Plan(1), BackOffice.Plan(2)),
                 devis: new JsonArray(BackOffice.Document("devis", 1, "Toiture"), BackOffice.Document("devis", 2, "Toiture"), BackOffice.Document("devis", 3, "Fondation")),
                 procedures: new JsonArray(BackOffice.Document("procedure", 1, "Sécurité"), BackOffice.Document("procedure", 2, "Sécurité"), BackOffice.Document("procedure", 3, "Entretien")),
                 rapports: new JsonArray(BackOffice.Document("rapport", 1, "Mensuel")),
@@ -75,9 +75,12 @@ namespace DaldaNor.Tests
                 app.Login("admin@test.example", "admin123");
                 app.Do("tap Plans");
                 app.Do("tap plan-1.pdf");
-                app.Do("tap Retirer");
-                AppSession.WaitUntil(() => App.planRepository.GetAllPlan().Count == 0);
-                Assert.Empty(server.Get("/NPlan/GetViewBorne?UpdateId=0"));
+                // back on the grid, which has lost that row alone
+                string grid = app.Do("tap Retirer", "(PlansPage)");
+                Assert.DoesNotContain("plan-1.pdf", grid);
+                Assert.Contains("plan-2.pdf", grid);
+                Assert.Single(App.planRepository.GetAllPlan());
+                Assert.Single(server.Get("/NPlan/GetViewBorne?UpdateId=0"));
             }
         }
     }

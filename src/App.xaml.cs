@@ -243,7 +243,7 @@ namespace DaldaNor
             }
             catch (Exception lEx)
             {
-                masterPage.SetStatusMessage(lEx.Message, true, lEx);
+                masterPage?.SetStatusMessage(lEx.Message, true, lEx);
             }
         }
 
@@ -453,7 +453,7 @@ namespace DaldaNor
                         {
                             using (HttpResponseMessage response = await httpClient.GetAsync(lURL))
                             {
-                                if (response.StatusCode == System.Net.HttpStatusCode.OK) IsConnected = true;
+                                IsConnected = response.StatusCode == System.Net.HttpStatusCode.OK;
                             }
                         }
                         catch (Exception lEx)
@@ -479,6 +479,7 @@ namespace DaldaNor
                 }
                 else
                 {
+                    IsConnected = false;
                     arrMasterPageItems[IntParamItemMenu].SecondIconColor = Color.Red;
                     arrMasterPageItems[IntParamItemMenu].SecondIconSource = STR_NONETWORK_ICON;
                     return false;
@@ -505,7 +506,7 @@ namespace DaldaNor
                 {
                     using (HttpClient httpClient = new HttpClient())
                     {
-                        string uri = "https://" + serverURL + "/images/ping.gif";
+                        string uri = "https://" + serverURL + "/Images/ping.gif";
                         try
                         {
                             using (HttpResponseMessage response = await httpClient.GetAsync(uri))

@@ -40,8 +40,10 @@ namespace DaldaNor
                 SetupMenu();
                 Device.StartTimer(TimeSpan.FromSeconds(3), () =>
                 {
+                    Device.BeginInvokeOnMainThread(async () =>
+                    {
                     this.IsBusy = true;
-                    TestServerURLAsync();
+                    await TestServerURLAsync();
 
                     if (blnNoconnection)
                     {
@@ -49,6 +51,7 @@ namespace DaldaNor
                     }
 
                     this.IsBusy = false;
+                    });
                     return false; // false = return true on demand to repeate 3 seconds later.
                 });
 

@@ -104,7 +104,7 @@ namespace DaldaNor
                             {
                                 App.masterPage.SetStatusMessage("Refresh maps" ,false, null);
                             });
-                            foreach (MasterPageNiveauItem mpn in App.arrMasterPageNiveauItems)
+                            foreach (MasterPageNiveauItem mpn in App.arrMasterPageNiveauItems.ToList())
                             {
                                 RefreshMap(mpn.fileName);
                             }
@@ -449,7 +449,7 @@ namespace DaldaNor
                     blnInclude = false;
                     foreach (MasterPageNiveauItem mpniFromTLV in arrViewNiveau)
                     {
-                        if (mpniFromTLV.Description == App.arrMasterPageNiveauItems[i].Description)
+                        if (mpniFromTLV.Description == App.arrMasterPageNiveauItems[i].Description && mpniFromTLV.Display)
                         {
                             // déjà présent
                             blnInclude = true;
@@ -735,8 +735,8 @@ namespace DaldaNor
                     {
                         string strURL = Settings.GetFileURL(strFilename, "documents");
 
-                                HttpClient httpClient = new HttpClient();
-                                HttpResponseMessage response = await httpClient.GetAsync(strURL);
+                                using HttpClient httpClient = new HttpClient();
+                                using HttpResponseMessage response = await httpClient.GetAsync(strURL);
 
                                 if (response.StatusCode == HttpStatusCode.Found)
                                 {
@@ -758,7 +758,7 @@ namespace DaldaNor
                                 }
                                 else
                                 {
-                                    i_oStream = await response.Content.ReadAsStreamAsync();
+                                    i_oStream = await response.EnsureSuccessStatusCode().Content.ReadAsStreamAsync();
 
                                     using (Stream output = File.Create(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "documents", strFilename)))
                                     {
@@ -816,8 +816,8 @@ namespace DaldaNor
                     {
                         string strURL = Settings.GetFileURL(strFilename, destination);
 
-                                HttpClient httpClient = new HttpClient();
-                                HttpResponseMessage response = await httpClient.GetAsync(strURL);
+                                using HttpClient httpClient = new HttpClient();
+                                using HttpResponseMessage response = await httpClient.GetAsync(strURL);
 
                                 if (response.StatusCode == HttpStatusCode.Found)
                                 {
@@ -838,7 +838,7 @@ namespace DaldaNor
                                 }
                                 else
                                 {
-                                    i_oStream = await response.Content.ReadAsStreamAsync();
+                                    i_oStream = await response.EnsureSuccessStatusCode().Content.ReadAsStreamAsync();
 
                                     using (Stream output = File.Create(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), destination, strFilename)))
                                     {
@@ -913,8 +913,8 @@ namespace DaldaNor
                     {
                         string strURL = Settings.GetFileURL(strFilename, "documents");
 
-                                HttpClient httpClient = new HttpClient();
-                                HttpResponseMessage response = await httpClient.GetAsync(strURL);
+                                using HttpClient httpClient = new HttpClient();
+                                using HttpResponseMessage response = await httpClient.GetAsync(strURL);
 
                                 if (response.StatusCode == HttpStatusCode.Found)
                                 {
@@ -935,7 +935,7 @@ namespace DaldaNor
                                 }
                                 else
                                 {
-                                    i_oStream = await response.Content.ReadAsStreamAsync();
+                                    i_oStream = await response.EnsureSuccessStatusCode().Content.ReadAsStreamAsync();
 
                                     using (Stream output = File.Create(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "documents", strFilename)))
                                     {
@@ -994,8 +994,8 @@ namespace DaldaNor
                     {
                         string strURL = Settings.GetFileURL(strFilename, "documents");
 
-                                HttpClient httpClient = new HttpClient();
-                                HttpResponseMessage response = await httpClient.GetAsync(strURL);
+                                using HttpClient httpClient = new HttpClient();
+                                using HttpResponseMessage response = await httpClient.GetAsync(strURL);
 
                                 if (response.StatusCode == HttpStatusCode.Found)
                                 {
@@ -1016,7 +1016,7 @@ namespace DaldaNor
                                 }
                                 else
                                 {
-                                    i_oStream = await response.Content.ReadAsStreamAsync();
+                                    i_oStream = await response.EnsureSuccessStatusCode().Content.ReadAsStreamAsync();
 
                                     using (Stream output = File.Create(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "documents", strFilename)))
                                     {
@@ -1075,8 +1075,8 @@ namespace DaldaNor
                     {
                         string strURL = Settings.GetFileURL(strFilename, "documents");
 
-                                HttpClient httpClient = new HttpClient();
-                                HttpResponseMessage response = await httpClient.GetAsync(strURL);
+                                using HttpClient httpClient = new HttpClient();
+                                using HttpResponseMessage response = await httpClient.GetAsync(strURL);
 
                                 if (response.StatusCode == HttpStatusCode.Found)
                                 {
@@ -1097,7 +1097,7 @@ namespace DaldaNor
                                 }
                                 else
                                 {
-                                    i_oStream = await response.Content.ReadAsStreamAsync();
+                                    i_oStream = await response.EnsureSuccessStatusCode().Content.ReadAsStreamAsync();
 
                                     using (Stream output = File.Create(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "documents", strFilename)))
                                     {
@@ -1156,8 +1156,8 @@ namespace DaldaNor
                     {
                         string strURL = Settings.GetFileURL(strFilename, "documents");
 
-                                HttpClient httpClient = new HttpClient();
-                                HttpResponseMessage response = await httpClient.GetAsync(strURL);
+                                using HttpClient httpClient = new HttpClient();
+                                using HttpResponseMessage response = await httpClient.GetAsync(strURL);
 
                                 if (response.StatusCode == HttpStatusCode.Found)
                                 {
@@ -1178,7 +1178,7 @@ namespace DaldaNor
                                 }
                                 else
                                 {
-                                    i_oStream = await response.Content.ReadAsStreamAsync();
+                                    i_oStream = await response.EnsureSuccessStatusCode().Content.ReadAsStreamAsync();
 
                                     using (Stream output = File.Create(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "documents", strFilename)))
                                     {
@@ -1323,7 +1323,7 @@ namespace DaldaNor
                     }
                 }).ContinueWith(async (task) =>
                 {
-                    FileStream fs = new FileStream(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "cartes", strFileToOpen), FileMode.Open, FileAccess.Read);
+                    using FileStream fs = new FileStream(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "cartes", strFileToOpen), FileMode.Open, FileAccess.Read);
 
                     byte[] buffer;
                     using (MemoryStream ms = new MemoryStream())

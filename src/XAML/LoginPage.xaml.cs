@@ -50,7 +50,6 @@ namespace DaldaNor.XAML
                                 App.SetMainMenu();
                                 if ((int.Parse(strUserInfo[1]) & 2) == 2)
                                     App.IsAdmin = true;
-                                await Navigation.PopAsync();
                                 App.masterPage.SetStatusMessage(AppResource.strWelcome + " " + user.Nom, false, new Exception());
                                 Settings.UserName = user.Email;
                                 Settings.AutoConnect = chkautoconnect.IsChecked;

@@ -1,4 +1,5 @@
 using System.IO;
+using System.Linq;
 using System.Text.Json.Nodes;
 using System.Text.RegularExpressions;
 using Xunit;
@@ -32,6 +33,13 @@ namespace DaldaNor.Tests
                 Assert.Contains("=== devis-3.pdf (PDFsPage) ===", screen);
                 Assert.Contains("2 pages", screen);
                 Assert.True(File.Exists(app.File("documents", "devis-3.pdf")));
+                // a quote the server can't give: the error is shown and nothing is cached
+                File.Delete(Path.Combine(server.Dir, "documents", "devis-2.pdf"));
+                File.Delete(app.File("documents", "devis-2.pdf"));
+                app.Do("tap Devis");
+                app.Do("tap devis-2.pdf");
+                AppSession.WaitUntil(() => app.Statuses.Any(s => s.Contains("404")));
+                Assert.False(File.Exists(app.File("documents", "devis-2.pdf")));
 
                 Assert.Matches(@"Sécurité[\s\S]*procedure-2\.pdf[\s\S]*Entretien[\s\S]*procedure-3\.pdf", app.Do("tap Procédures"));
                 // a sync while the page is shown rebuilds it once

@@ -1,3 +1,5 @@
+using System;
+using System.IO;
 using Xunit;
 
 namespace DaldaNor.Tests
@@ -20,6 +22,19 @@ namespace DaldaNor.Tests
 
                 app.Do("tap Quitter");
                 Assert.True(app.Host.Quitting);
+            }
+        }
+
+        [Fact]
+        public void AStoredLanguageThatIsNoCultureDoesNotCrashTheStart()
+        {
+            string data = Path.Combine(Path.GetTempPath(), "daldanor-tests", Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(data);
+            File.WriteAllText(Path.Combine(data, "settings.json"), "{\"Language\": \"zz!!\"}");
+            // as in a new process: the menu page is not built yet
+            App.masterPage = null;
+            using (new AppSession(data: data))
+            {
             }
         }
     }

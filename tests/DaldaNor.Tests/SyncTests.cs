@@ -1,6 +1,8 @@
 using System.IO;
 using System.Linq;
+using System.Net;
 using System.Text.Json.Nodes;
+using System.Threading.Tasks;
 using Xunit;
 
 namespace DaldaNor.Tests
@@ -55,8 +57,26 @@ namespace DaldaNor.Tests
                 Assert.Null(App.planRepository.GetUsager("user@test.example"));
                 Assert.NotNull(App.planRepository.GetUsager("admin@test.example"));
 
-                // server down: red indicator, the cache stays
+                // a server that answers the ping with an error status is not reachable
                 server.Stop();
+                using (HttpListener other = new HttpListener())
+                {
+                    other.Prefixes.Add("http://" + server.Address + "/");
+                    other.Start();
+                    Task.Run(() =>
+                    {
+                        while (other.IsListening)
+                        {
+                            HttpListenerContext context = other.GetContext();
+                            context.Response.StatusCode = 404;
+                            context.Response.Close();
+                        }
+                    });
+                    Assert.False(app.Ui(() => App.IsServerReachable()).Result);
+                    Assert.Contains("Paramètres | fas-broadcast-tower {Red}", app.Do("menu"));
+                }
+
+                // server down: red indicator, the cache stays
                 Assert.False(app.Ui(() => App.IsServerReachable()).Result);
                 Assert.Contains("Paramètres | fas-broadcast-tower {Red}", app.Do("menu"));
                 Assert.Equal(2, App.planRepository.GetAllPlan().Count);

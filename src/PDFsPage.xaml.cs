@@ -81,7 +81,7 @@ namespace DaldaNor
 
                 pdfviewer = new PdfViewerViewModel();
                 IsPlan = blnPlan;
-                stream = File.OpenRead(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "documents", strFilename));
+                stream = stream ?? File.OpenRead(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "documents", strFilename));
                 //Binding the document stream.
                 pdfviewer.PdfDocumentStream = stream;
                 Title = fileName;

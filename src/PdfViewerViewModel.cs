@@ -31,6 +31,7 @@ namespace DaldaNor
                 // object again does not reload the viewer.
                 if (value != _pdfDocumentStream)
                 {
+                    _pdfDocumentStream?.Dispose();
                     this._pdfDocumentStream = value;
                     PropertyChanged?.Invoke(this, new PropertyChangedEventArgs("PdfDocumentStream"));
                 }
@@ -125,11 +126,12 @@ namespace DaldaNor
                     Stream strObject;
                     string strURL = Settings.GetFileURL(strfilename, strdestination);
 
-                    var httpClient = new HttpClient();
-                    var response = await httpClient.GetAsync(strURL);
+                    using var httpClient = new HttpClient();
+                    using var response = await httpClient.GetAsync(strURL);
 
                     // Only a 302 Found is followed, by one extra GET to the absolute URI in the
-                    // Location header. Any other status takes the branch below as it is.
+                    // Location header. Any other status takes the branch below, where an error status
+                    // is not cached and ends in the catch.
                     if (response.StatusCode == HttpStatusCode.Found)
                     {
                         strObject = await (await httpClient.GetAsync(response.Headers.Location.AbsoluteUri)).Content.ReadAsStreamAsync();
@@ -140,16 +142,16 @@ namespace DaldaNor
                         {
                             CopyStream(strObject, output);
                         }
-                        return strObject;
+                        return File.OpenRead(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), strdestination, strfilename));
                     }
                     else
                     {
-                        strObject = await response.Content.ReadAsStreamAsync();
+                        strObject = await response.EnsureSuccessStatusCode().Content.ReadAsStreamAsync();
                         using (Stream output = File.Create(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), strdestination, strfilename)))
                         {
                             CopyStream(strObject, output);
                         }
-                        return strObject;
+                        return File.OpenRead(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), strdestination, strfilename));
                     }
                 }
                 else
@@ -176,8 +178,8 @@ namespace DaldaNor
                     Stream strObject;
                     string strURL = Settings.GetFileURL(strfilename, "documents");
 
-                    var httpClient = new HttpClient();
-                    var response = await httpClient.GetAsync(strURL);
+                    using var httpClient = new HttpClient();
+                    using var response = await httpClient.GetAsync(strURL);
 
                     if (response.StatusCode == HttpStatusCode.Found)
                     {
@@ -186,16 +188,16 @@ namespace DaldaNor
                         {
                             CopyStream(strObject, output);
                         }
-                        return strObject;
+                        return File.OpenRead(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "documents", strfilename));
                     }
                     else
                     {
-                        strObject = await response.Content.ReadAsStreamAsync();
+                        strObject = await response.EnsureSuccessStatusCode().Content.ReadAsStreamAsync();
                         using (Stream output = File.Create(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "documents", strfilename)))
                         {
                             CopyStream(strObject, output);
                         }
-                        return strObject;
+                        return File.OpenRead(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "documents", strfilename));
                     }
                 }
                 else

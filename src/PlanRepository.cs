@@ -27,12 +27,9 @@ namespace DaldaNor
             {
                 Conn = new SQLiteConnection(dbPath, true);
 
-                // Users Database creation 
-
-                if (!TableExists("Plans", Conn))
-                {
-                    CreateTables();
-                }
+                // Users Database creation: CreateTable adds the tables and columns an older
+                // database lacks
+                CreateTables();
 
                 // Procedure Table creation 
                 if (!TableExists("Procedures", Conn))

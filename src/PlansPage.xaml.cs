@@ -160,7 +160,7 @@ namespace DaldaNor
 
         private void DataGrid_SelectionChanged(object sender, GridSelectionChangedEventArgs e)
         {
-            if (e.AddedItems[0] != null)
+            if (e.AddedItems.Count > 0 && e.AddedItems[0] != null)
             {
                 try
                 {
@@ -311,9 +311,6 @@ namespace DaldaNor
                         {
                             Devis docLoc = App.planRepository.GetDevis(i.PlanId);
 
-                            //-- On enregistre les updates
-                            App.planRepository.SaveDevis(i);
-
                             //-- suppr du fichier local
                             string oldPath = GetDocumentPath(docLoc.NomFichier);
                             if (oldPath != null)
@@ -326,17 +323,22 @@ namespace DaldaNor
                             {
                                 await App.planManager.DownloadFile(i.NomFichier, "documents");
                             }
+
+                            //-- On enregistre les updates, une fois le fichier reçu
+                            if (File.Exists(GetDocumentPath(i.NomFichier)))
+                                App.planRepository.SaveDevis(i);
                         }
                         else
                         {
-                            //-- On enregistre les nouveaux
-                            App.planRepository.AddNewDevis(i);
-
                             //-- Download
                             if (GetDocumentPath(i.NomFichier) != null)
                             {
                                 await App.planManager.DownloadFile(i.NomFichier, "documents");
                             }
+
+                            //-- On enregistre les nouveaux, une fois le fichier reçu
+                            if (File.Exists(GetDocumentPath(i.NomFichier)))
+                                App.planRepository.AddNewDevis(i);
                         }
                     }
 
@@ -397,9 +399,6 @@ namespace DaldaNor
                         {
                             Rapport docLoc = App.planRepository.GetRapport(i.PlanId);
 
-                            //-- On enregistre les updates
-                            App.planRepository.SaveRapport(i);
-
                             //-- suppr du fichier local
                             string oldPath = GetDocumentPath(docLoc.NomFichier);
                             if (oldPath != null)
@@ -412,17 +411,22 @@ namespace DaldaNor
                             {
                                 await App.planManager.DownloadFile(i.NomFichier, "documents");
                             }
+
+                            //-- On enregistre les updates, une fois le fichier reçu
+                            if (File.Exists(GetDocumentPath(i.NomFichier)))
+                                App.planRepository.SaveRapport(i);
                         }
                         else
                         {
-                            //-- On enregistre les nouveaux
-                            App.planRepository.AddNewRapport(i);
-
                             //-- Download
                             if (GetDocumentPath(i.NomFichier) != null)
                             {
                                 await App.planManager.DownloadFile(i.NomFichier, "documents");
                             }
+
+                            //-- On enregistre les nouveaux, une fois le fichier reçu
+                            if (File.Exists(GetDocumentPath(i.NomFichier)))
+                                App.planRepository.AddNewRapport(i);
                         }
                     }
 

@@ -549,11 +549,11 @@ namespace DaldaNor.Models
                         if (usager.Action != "none")
                             await App.planManager.SaveUsagerToServer(usager);
                     }
-                    foreach (var usager in App.planRepository.arrDeletedUsagers)
+                    foreach (var usager in App.planRepository.arrDeletedUsagers.ToList())
                     {
-                        await App.planManager.DeleteUsagerToServer(usager);
+                        if (await App.planManager.DeleteUsagerToServer(usager))
+                            App.planRepository.arrDeletedUsagers.Remove(usager);
                     }
-                    App.planRepository.arrDeletedUsagers.Clear();
                     // Obtenir la liste des usagers modifier sur le serveur
                     var rslt1 = await App.planManager.GetAllDeletedUsagers(intMaxUpdateId);
                     foreach (var usager in rslt1)
@@ -596,7 +596,7 @@ namespace DaldaNor.Models
                 App.masterPage.SetStatusMessage(ex.Message, true, ex);
             };
         }
-        public async Task DeleteUsagerToServer(Usager usager)
+        public async Task<bool> DeleteUsagerToServer(Usager usager)
         {
             try
             {
@@ -607,11 +607,13 @@ namespace DaldaNor.Models
                     var content = new StringContent(json, Encoding.UTF8, "application/json");
 
                     var response = await client.PostAsync(uri, content);
+                    return response.IsSuccessStatusCode;
                 };
             }
             catch (Exception ex)
             {
                 App.masterPage.SetStatusMessage(ex.Message, true, ex);
+                return false;
             };
         }
 
@@ -705,15 +707,17 @@ namespace DaldaNor.Models
                         if (App.planRepository.GetDevis(plan.PlanId) != null)
                         {
                             var p = App.planRepository.GetDevis(plan.PlanId);
-                            App.planRepository.SaveDevis(plan);
                             if (TryGetLocalFilePath("documents", p.NomFichier, out var strOldPath))
                                 File.Delete(strOldPath);
                             await App.planManager.DownloadFile(plan.NomFichier, "documents");
+                            if (TryGetLocalFilePath("documents", plan.NomFichier, out var strNewPath) && File.Exists(strNewPath))
+                                App.planRepository.SaveDevis(plan);
                         }
                         else
                         {
-                            App.planRepository.AddNewDevis(plan);
                             await App.planManager.DownloadFile(plan.NomFichier, "documents");
+                            if (TryGetLocalFilePath("documents", plan.NomFichier, out var strNewPath) && File.Exists(strNewPath))
+                                App.planRepository.AddNewDevis(plan);
                         }
                         cpt++;
                         App.masterPage.SetStatusMessage("Devis " + string.Format(AppResource.strDownloadProgress, cpt.ToString(), rslt.Count().ToString()), false);
@@ -794,15 +798,17 @@ namespace DaldaNor.Models
                         if (App.planRepository.GetProcedure(plan.PlanId) != null)
                         {
                             var p = App.planRepository.GetProcedure(plan.PlanId);
-                            App.planRepository.SaveProcedure(plan);
                             if (TryGetLocalFilePath("documents", p.NomFichier, out var strOldPath))
                                 File.Delete(strOldPath);
                             await App.planManager.DownloadFile(plan.NomFichier, "documents");
+                            if (TryGetLocalFilePath("documents", plan.NomFichier, out var strNewPath) && File.Exists(strNewPath))
+                                App.planRepository.SaveProcedure(plan);
                         }
                         else
                         {
-                            App.planRepository.AddNewProcedure(plan);
                             await App.planManager.DownloadFile(plan.NomFichier, "documents");
+                            if (TryGetLocalFilePath("documents", plan.NomFichier, out var strNewPath) && File.Exists(strNewPath))
+                                App.planRepository.AddNewProcedure(plan);
                         }
                         cpt++;
                         App.masterPage.SetStatusMessage("Procedures " + string.Format(AppResource.strDownloadProgress, cpt.ToString(), rslt.Count().ToString()), false);
@@ -882,15 +888,17 @@ namespace DaldaNor.Models
                         if (App.planRepository.GetRapport(plan.PlanId) != null)
                         {
                             var p = App.planRepository.GetRapport(plan.PlanId);
-                            App.planRepository.SaveRapport(plan);
                             if (TryGetLocalFilePath("documents", p.NomFichier, out var strOldPath))
                                 File.Delete(strOldPath);
                             await App.planManager.DownloadFile(plan.NomFichier, "documents");
+                            if (TryGetLocalFilePath("documents", plan.NomFichier, out var strNewPath) && File.Exists(strNewPath))
+                                App.planRepository.SaveRapport(plan);
                         }
                         else
                         {
-                            App.planRepository.AddNewRapport(plan);
                             await App.planManager.DownloadFile(plan.NomFichier, "documents");
+                            if (TryGetLocalFilePath("documents", plan.NomFichier, out var strNewPath) && File.Exists(strNewPath))
+                                App.planRepository.AddNewRapport(plan);
                         }
                         cpt++;
                         App.masterPage.SetStatusMessage("Reports " + string.Format(AppResource.strDownloadProgress, cpt.ToString(), rslt.Count().ToString()), false);
@@ -986,23 +994,28 @@ namespace DaldaNor.Models
                             if (App.planRepository.GetPlan(plan.PlanId) != null)
                             {
                                 var p = App.planRepository.GetPlan(plan.PlanId);
-                                App.planRepository.SavePlan(plan);
                                 if (TryGetLocalFilePath("documents", p.NomFichier, out var strPlanPath))
                                 {
                                     try
                                     {
                                         File.Delete(strPlanPath);
                                     }
-                                    catch (Exception)
+                                    catch (Exception ex)
                                     {
+                                        // l'ancien fichier reste: le plan attend la prochaine mise à jour
+                                        App.masterPage.SetStatusMessage(ex.Message, true, ex);
+                                        continue;
                                     }
                                 }
                                 await App.planManager.DownloadFile(plan.NomFichier, "documents");
+                                if (TryGetLocalFilePath("documents", plan.NomFichier, out var strNewPath) && File.Exists(strNewPath))
+                                    App.planRepository.SavePlan(plan);
                             }
                             else
                             {
-                                App.planRepository.AddNewPlan(plan);
                                 await App.planManager.DownloadFile(plan.NomFichier, "documents");
+                                if (TryGetLocalFilePath("documents", plan.NomFichier, out var strNewPath) && File.Exists(strNewPath))
+                                    App.planRepository.AddNewPlan(plan);
                             }
                             cpt++;
                             App.masterPage.SetStatusMessage("Plans " + string.Format(AppResource.strDownloadProgress, cpt.ToString(), rslt.Count().ToString()), false);
@@ -1177,7 +1190,7 @@ namespace DaldaNor.Models
                     }
                     else
                     {
-                        var result = await response.Content.ReadAsStreamAsync();
+                        var result = await response.EnsureSuccessStatusCode().Content.ReadAsStreamAsync();
                         if (File.Exists(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), strDestination, strFilename)))
                             return null;
                         DependencyService.Get<IDependency>().SaveFile(result, strFilename, strDestination);
@@ -1250,9 +1263,10 @@ namespace DaldaNor.Models
                         if (chantier.Action != "none")
                             await App.planManager.SaveChantierToServer(chantier);
                     }
-                    foreach (var chantier in App.planRepository.arrDeletedChantiers)
+                    foreach (var chantier in App.planRepository.arrDeletedChantiers.ToList())
                     {
-                        await App.planManager.DeleteChantierToServer(chantier);
+                        if (await App.planManager.DeleteChantierToServer(chantier))
+                            App.planRepository.arrDeletedChantiers.Remove(chantier);
                     }
 
                     // Obtenir la liste des chantiers modifier sur le serveur
@@ -1296,7 +1310,7 @@ namespace DaldaNor.Models
             };
         }
 
-        public async Task DeleteChantierToServer(Chantier chantier)
+        public async Task<bool> DeleteChantierToServer(Chantier chantier)
         {
             try
             {
@@ -1307,11 +1321,13 @@ namespace DaldaNor.Models
                     var content = new StringContent(json, Encoding.UTF8, "application/json");
 
                     var response = await client.PostAsync(uri, content);
+                    return response.IsSuccessStatusCode;
                 };
             }
             catch (Exception ex)
             {
                 App.masterPage.SetStatusMessage(ex.Message, true, ex);
+                return false;
             };
         }
         public async Task<IEnumerable<TypeChantier>> GetAllTypeChantier(long updateId)
@@ -1371,9 +1387,10 @@ namespace DaldaNor.Models
                         if (typechantier.Action != "none")
                             await App.planManager.SaveTypeChantierToServer(typechantier);
                     }
-                    foreach (var typechantier in App.planRepository.arrDeletedTypeChantiers)
+                    foreach (var typechantier in App.planRepository.arrDeletedTypeChantiers.ToList())
                     {
-                        await App.planManager.DeleteTypeChantierToServer(typechantier);
+                        if (await App.planManager.DeleteTypeChantierToServer(typechantier))
+                            App.planRepository.arrDeletedTypeChantiers.Remove(typechantier);
                     }
 
                     // Obtenir la liste des TypeChantiers modifier sur le serveur
@@ -1417,7 +1434,7 @@ namespace DaldaNor.Models
             };
         }
 
-        public async Task DeleteTypeChantierToServer(TypeChantier typechantier)
+        public async Task<bool> DeleteTypeChantierToServer(TypeChantier typechantier)
         {
             try
             {
@@ -1428,11 +1445,13 @@ namespace DaldaNor.Models
                     var content = new StringContent(json, Encoding.UTF8, "application/json");
 
                     var response = await client.PostAsync(uri, content);
+                    return response.IsSuccessStatusCode;
                 };
             }
             catch (Exception ex)
             {
                 App.masterPage.SetStatusMessage(ex.Message, true, ex);
+                return false;
             };
         }
 
@@ -1493,9 +1512,10 @@ namespace DaldaNor.Models
                         if (soustypechantier.Action != "none")
                             await App.planManager.SaveSousTypeChantierToServer(soustypechantier);
                     }
-                    foreach (var soustypechantier in App.planRepository.arrDeletedSousTypeChantiers)
+                    foreach (var soustypechantier in App.planRepository.arrDeletedSousTypeChantiers.ToList())
                     {
-                        await App.planManager.DeleteSousTypeChantierToServer(soustypechantier);
+                        if (await App.planManager.DeleteSousTypeChantierToServer(soustypechantier))
+                            App.planRepository.arrDeletedSousTypeChantiers.Remove(soustypechantier);
                     }
 
                     // Obtenir la liste des SousTypeChantiers modifier sur le serveur
@@ -1539,7 +1559,7 @@ namespace DaldaNor.Models
             };
         }
 
-        public async Task DeleteSousTypeChantierToServer(SousTypeChantier soustypechantier)
+        public async Task<bool> DeleteSousTypeChantierToServer(SousTypeChantier soustypechantier)
         {
             try
             {
@@ -1550,11 +1570,13 @@ namespace DaldaNor.Models
                     var content = new StringContent(json, Encoding.UTF8, "application/json");
 
                     var response = await client.PostAsync(uri, content);
+                    return response.IsSuccessStatusCode;
                 };
             }
             catch (Exception ex)
             {
                 App.masterPage.SetStatusMessage(ex.Message, true, ex);
+                return false;
             };
         }
 

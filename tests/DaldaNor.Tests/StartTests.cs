@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using SQLite;
 using Xunit;
 
 namespace DaldaNor.Tests
@@ -9,8 +10,16 @@ namespace DaldaNor.Tests
         [Fact]
         public void TheHeadStartsTheAppWithItsMenuSettingsAndQuit()
         {
-            using (AppSession app = new AppSession())
+            // the cache of an older version, which had the plans alone
+            string data = Path.Combine(Path.GetTempPath(), "daldanor-tests", Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(data);
+            using (SQLiteConnection older = new SQLiteConnection(Path.Combine(data, "plansdb.db3")))
+                older.Execute("CREATE TABLE Plans (PlanId integer primary key not null)");
+            using (AppSession app = new AppSession(data: data))
             {
+                foreach (string table in new[] { "Devis", "Chantiers", "TypeChantiers", "SousTypeChantiers" })
+                    Assert.True(PlanRepository.TableExists(table, App.planRepository.Conn), table);
+
                 string menu = app.Do("menu");
                 Assert.Matches(@"Devis[\s\S]*Procédures[\s\S]*Rapports[\s\S]*Plans[\s\S]*Connexion[\s\S]*Paramètres \| fas-broadcast-tower \{Red\}[\s\S]*Quitter", menu);
 

@@ -57,6 +57,20 @@ namespace DaldaNor.Tests
                 Assert.Null(App.planRepository.GetUsager("user@test.example"));
                 Assert.NotNull(App.planRepository.GetUsager("admin@test.example"));
 
+                // an updated quote whose new file the server lacks keeps its old record, and is
+                // fetched again once the file is there
+                JsonObject later = Data(2, 1);
+                later["Devis"][0]["NomFichier"] = "devis-1b.pdf";
+                later["Devis"][0]["UpdateId"] = 9;
+                server.Restart(later);
+                File.Delete(Path.Combine(server.Dir, "documents", "devis-1b.pdf"));
+                app.Sync();
+                Assert.Equal("devis-1.pdf", App.planRepository.GetDevis(1).NomFichier);
+                Assert.False(File.Exists(app.File("documents", "devis-1b.pdf")));
+                File.WriteAllBytes(Path.Combine(server.Dir, "documents", "devis-1b.pdf"), BackOffice.Pdf(2));
+                app.Sync();
+                Assert.Equal(BackOffice.Pdf(2), File.ReadAllBytes(app.File("documents", "devis-1b.pdf")));
+
                 // a server that answers the ping with an error status is not reachable
                 server.Stop();
                 using (HttpListener other = new HttpListener())

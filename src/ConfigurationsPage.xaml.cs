@@ -26,9 +26,8 @@ namespace DaldaNor {
             global::Xamarin.Forms.MessagingCenter.Unsubscribe<DaldaNor.MasterPage>(this, "OnStatus");
             global::Xamarin.Forms.MessagingCenter.Subscribe<DaldaNor.MasterPage, string>(this, "OnStatus", (sender, args) => {
                 try {
-                    string strValue = ((string)(args));
-                    this.statusMessage.Text = strValue.Split('|')[0];
-                    if ((strValue.Split('|')[1] == "true")) {
+                    this.statusMessage.Text = args.Split('|')[0];
+                    if (args.Split('|')[1] == "true") {
                         this.statusMessage.TextColor = global::Xamarin.Forms.Color.Red;
                     }
                     else {
@@ -50,16 +49,16 @@ namespace DaldaNor {
             global::Xamarin.Forms.MessagingCenter.Subscribe<DaldaNor.MasterPage>(this, "OnSave", async (sender) => {
                 try {
                     string OldServerURL = DaldaNor.Helpers.Settings.ServerURL;
-                    if ((this.blnNoconnection == false)) {
+                    if (this.blnNoconnection == false) {
                         DaldaNor.Helpers.Settings.ServerURL = this.txtServerURL.Text;
                         DaldaNor.Helpers.Settings.UseSSL = this.chkUseSSL.IsToggled;
                     }
-                    string strSelected = ((string)(this.lstLanguages.Items[this.lstLanguages.SelectedIndex]));
-                    DaldaNor.Helpers.Settings.Language = ((string)(this.dicLanguage[strSelected]));
+                    string strSelected = this.lstLanguages.Items[this.lstLanguages.SelectedIndex];
+                    DaldaNor.Helpers.Settings.Language = this.dicLanguage[strSelected];
                     System.Globalization.CultureInfo ci = new System.Globalization.CultureInfo(Helpers.Settings.Language);
                     Xamarin.Forms.DependencyService.Get<Interfaces.ILocalise>().SetLocale(ci);
                     Resx.AppResource.Culture = ci;
-                    if ((this.chkMenuStyle.IsToggled == true)) {
+                    if (this.chkMenuStyle.IsToggled == true) {
                         DaldaNor.Helpers.Settings.MasterBehaviorValue = "Popover";
                     }
                     else {
@@ -67,7 +66,7 @@ namespace DaldaNor {
                     }
                     DaldaNor.App.IsServerBinded = DaldaNor.Helpers.Settings.ServerURL != "";
                     this.chkUseSSL.IsEnabled = await DaldaNor.App.IsServerSupportSSL();
-                    if ((OldServerURL != DaldaNor.Helpers.Settings.ServerURL)) {
+                    if (OldServerURL != DaldaNor.Helpers.Settings.ServerURL) {
                         DaldaNor.App.masterPage.ResetAllData();
                     }
                     await DaldaNor.App.IsServerReachable();
@@ -98,15 +97,12 @@ namespace DaldaNor {
                 this.btnEmptyLog.Clicked += (object sender, System.EventArgs args) => {
                     DaldaNor.App.masterPage.DeleteFile(@"log.txt", "");
                 };
-                System.Collections.IEnumerator enumerator = this.dicLanguage.Keys.GetEnumerator();
                 this.lstLanguages.Items.Clear();
-                while (enumerator.MoveNext()) {
-                    string key = ((string)(enumerator.Current));
+                foreach (string key in this.dicLanguage.Keys) {
                     this.lstLanguages.Items.Add(key);
                 }
-                int i = 0;
-                for (i = 0; (i < this.lstLanguages.Items.Count); i = (i + 1)) {
-                    if ((DaldaNor.Helpers.Settings.Language == this.dicLanguage[this.lstLanguages.Items[i]])) {
+                for (int i = 0; i < this.lstLanguages.Items.Count; i++) {
+                    if (DaldaNor.Helpers.Settings.Language == this.dicLanguage[this.lstLanguages.Items[i]]) {
                         this.lstLanguages.SelectedIndex = i;
                         break;
                     }
@@ -116,12 +112,12 @@ namespace DaldaNor {
                 };
                 this.txtServerURL.Text = DaldaNor.Helpers.Settings.ServerURL;
                 this.chkUseSSL.IsToggled = DaldaNor.Helpers.Settings.UseSSL;
-                if ((DaldaNor.Helpers.Settings.MasterBehaviorValue == "Popover")) {
+                if (DaldaNor.Helpers.Settings.MasterBehaviorValue == "Popover") {
                     this.chkMenuStyle.IsToggled = true;
                 }
-                this.stkMenuStyle.IsVisible = (global::Xamarin.Forms.Device.RuntimePlatform == "UWP");
+                this.stkMenuStyle.IsVisible = global::Xamarin.Forms.Device.RuntimePlatform == "UWP";
                 this.lblVersion.Text = Xamarin.Essentials.VersionTracking.CurrentVersion;
-                if ((this.blnNoconnection == true)) {
+                if (this.blnNoconnection == true) {
                     this.SetServerDepartementNoConnection();
                 }
             }
@@ -135,12 +131,10 @@ namespace DaldaNor {
                 Xamarin.Essentials.NetworkAccess status = Xamarin.Essentials.Connectivity.NetworkAccess;
                 this.lblServerURLIcon.Text = "";
                 this.lblServerURLStatus.Text = "";
-                if (((status != Xamarin.Essentials.NetworkAccess.None) 
-                            && (this.txtServerURL.Text != ""))) {
+                if (status != Xamarin.Essentials.NetworkAccess.None && this.txtServerURL.Text != "") {
                     bool blnReachable = await DaldaNor.App.IsServerReachable(this.txtServerURL.Text);
                     bool blnSupportSSL = await DaldaNor.App.IsServerSupportSSL(this.txtServerURL.Text);
-                    if (((blnReachable == true) 
-                                || (blnSupportSSL == true))) {
+                    if (blnReachable == true || blnSupportSSL == true) {
                         this.blnNoconnection = false;
                         this.lblServerURLIcon.Text = "fas-check";
                         this.lblServerURLIcon.TextColor = global::Xamarin.Forms.Color.Green;
@@ -157,7 +151,7 @@ namespace DaldaNor {
                     }
                 }
                 else {
-                    if ((status == Xamarin.Essentials.NetworkAccess.None)) {
+                    if (status == Xamarin.Essentials.NetworkAccess.None) {
                         this.lblServerURLIcon.Text = "fas-broadcast-tower";
                         this.lblServerURLIcon.TextColor = global::Xamarin.Forms.Color.Red;
                         this.lblServerURLStatus.Text = Resx.AppResource.strNoNetwork;

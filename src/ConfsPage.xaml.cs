@@ -302,7 +302,7 @@ namespace DaldaNor
                 };
 
 
-                txtServerURL.Text = Settings.ServerURL; ;
+                txtServerURL.Text = Settings.ServerURL;
                 chkUseSSL.IsToggled = Settings.UseSSL;
 
 

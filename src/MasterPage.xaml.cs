@@ -133,7 +133,6 @@ namespace DaldaNor
 					Usager u = App.planRepository.GetUsager(Helpers.Settings.UserName);
 					if (u != null)
 					{
-						string[] s = MyEncryption.DecryptHash(u.Hash).Split(';');
 						App.IsLoggedIn = true;
                         App.IsAdmin = MyEncryption.IsAdmin(u.Hash);
                         if (App.IsAdmin)
@@ -192,7 +191,6 @@ namespace DaldaNor
             try
             {
                 App.selectedNiveauClickedItem = (MasterPageNiveauItem)e.SelectedItem;
-                ListView lv = (ListView)sender;
                 MasterPageNiveauItem mpmpi = (MasterPageNiveauItem)e.SelectedItem;
                 string strOrientation = DependencyService.Get<IDeviceOrientation>().GetOrientation();
                 if (mpmpi != null)
@@ -669,7 +667,7 @@ namespace DaldaNor
                                 page.Title = item.Title;
                                 App.masterPage.SetPageMenu(page.GetType(), page);
 
-                                await App.masterPage.OpenDetailContentPageAsync((ContentPage)page, false);
+                                await App.masterPage.OpenDetailContentPageAsync(page, false);
                                 listView.SelectedItem = null;
                             }
                         }
@@ -717,7 +715,6 @@ namespace DaldaNor
         {
             try
             {
-                Page p = Application.Current.MainPage;
                 Stream i_oStream = null;
                 if (File.Exists(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "documents", strFilename)))
                 {
@@ -791,7 +788,6 @@ namespace DaldaNor
         {
             try
             {
-                Page p = Application.Current.MainPage;
                 Stream i_oStream = null;
 
                 // vérifie si le répertoire de destination existe
@@ -895,7 +891,6 @@ namespace DaldaNor
                     }
                 }
 
-                Page p1 = Application.Current.MainPage;
                 Stream i_oStream = null;
                 if (File.Exists(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "documents", strFilename)))
                 {
@@ -976,7 +971,6 @@ namespace DaldaNor
                     }
                 }
 
-                Page p1 = Application.Current.MainPage;
                 Stream i_oStream = null;
                 if (File.Exists(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "documents", strFilename)))
                 {
@@ -1057,7 +1051,6 @@ namespace DaldaNor
                     }
                 }
 
-                Page p1 = Application.Current.MainPage;
                 Stream i_oStream = null;
                 if (File.Exists(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "documents", strFilename)))
                 {
@@ -1138,7 +1131,6 @@ namespace DaldaNor
                     }
                 }
 
-                Page p1 = Application.Current.MainPage;
                 Stream i_oStream = null;
                 if (File.Exists(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "documents", strFilename)))
                 {

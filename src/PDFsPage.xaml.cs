@@ -41,9 +41,8 @@ namespace DaldaNor
                 Title = fileName;
                 MessagingCenter.Subscribe<MasterPage, string>(this, "OnStatus", (sender, args) =>
                 {
-                    var arrMessage = args;
-                    statusMessage.TextColor = arrMessage.Split('|')[1] == "True" ? Color.Red : Color.Black;
-                    statusMessage.Text = arrMessage.Split('|')[0];
+                    statusMessage.TextColor = args.Split('|')[1] == "True" ? Color.Red : Color.Black;
+                    statusMessage.Text = args.Split('|')[0];
                 });
             }
             catch (Exception ex) { App.masterPage.SetStatusMessage(ex.Message, true, ex); }
@@ -64,9 +63,8 @@ namespace DaldaNor
                 Title = fileName;
                 MessagingCenter.Subscribe<MasterPage, string>(this, "OnStatus", (sender, args) =>
                 {
-                    var arrMessage = args;
-                    statusMessage.TextColor = arrMessage.Split('|')[1] == "True" ? Color.Red : Color.Black;
-                    statusMessage.Text = arrMessage.Split('|')[0];
+                    statusMessage.TextColor = args.Split('|')[1] == "True" ? Color.Red : Color.Black;
+                    statusMessage.Text = args.Split('|')[0];
                 });
             }
             catch (Exception ex) { App.masterPage.SetStatusMessage(ex.Message, true, ex); }
@@ -88,9 +86,8 @@ namespace DaldaNor
                 BindingContext = pdfviewer;
                 MessagingCenter.Subscribe<MasterPage, string>(this, "OnStatus", (sender, args) =>
                 {
-                    var arrMessage = args;
-                    statusMessage.TextColor = arrMessage.Split('|')[1] == "True" ? Color.Red : Color.Black;
-                    statusMessage.Text = arrMessage.Split('|')[0];
+                    statusMessage.TextColor = args.Split('|')[1] == "True" ? Color.Red : Color.Black;
+                    statusMessage.Text = args.Split('|')[0];
                 });
             }
             catch (Exception ex) { App.masterPage.SetStatusMessage(ex.Message, true, ex); }
@@ -195,7 +192,7 @@ namespace DaldaNor
                 base.OnAppearing();
                 SetupMenu();
             }
-            catch (Exception ex) { App.masterPage.SetStatusMessage(ex.Message, true, ex); base.OnAppearing(); ; }
+            catch (Exception ex) { App.masterPage.SetStatusMessage(ex.Message, true, ex); base.OnAppearing(); }
         }
 
         protected override void OnDisappearing()

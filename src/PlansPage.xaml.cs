@@ -56,8 +56,7 @@ namespace DaldaNor
 
                 MessagingCenter.Subscribe<MasterPage, string>(this, "OnStatus", (sender, args) =>
                 {
-                    string str = args;
-                    string[] parms = str.Split('|');
+                    string[] parms = args.Split('|');
                     statusMessage.Text = parms[0];
                 });
             }
@@ -171,8 +170,8 @@ namespace DaldaNor
 
                     if (plan != null)
                     {
-                        App.selectedPlan = plan as Plan;
-                        App.selectedPDF = plan as Plan;
+                        App.selectedPlan = plan;
+                        App.selectedPDF = plan;
 
                         App.masterPage.OpenDocument(plan.NomFichier);
                     }
@@ -309,10 +308,8 @@ namespace DaldaNor
                     {
                         if (App.planRepository.GetDevis(i.PlanId) is Devis doc)
                         {
-                            Devis docLoc = App.planRepository.GetDevis(i.PlanId);
-
                             //-- suppr du fichier local
-                            string oldPath = GetDocumentPath(docLoc.NomFichier);
+                            string oldPath = GetDocumentPath(doc.NomFichier);
                             if (oldPath != null)
                             {
                                 File.Delete(oldPath);
@@ -397,10 +394,8 @@ namespace DaldaNor
                     {
                         if (App.planRepository.GetRapport(i.PlanId) is Rapport doc)
                         {
-                            Rapport docLoc = App.planRepository.GetRapport(i.PlanId);
-
                             //-- suppr du fichier local
-                            string oldPath = GetDocumentPath(docLoc.NomFichier);
+                            string oldPath = GetDocumentPath(doc.NomFichier);
                             if (oldPath != null)
                             {
                                 File.Delete(oldPath);

@@ -21,7 +21,7 @@ namespace DaldaNor.Models
         {
             try
             { 
-                string buildURLString = "http"; ; if (Settings.UseSSL) buildURLString += "s"; 
+                string buildURLString = "http"; if (Settings.UseSSL) buildURLString += "s"; 
                 buildURLString += "://" + Settings.ServerURL;
                 buildURLString += "/NPlan/GetViewBorne";
                 return buildURLString;
@@ -37,7 +37,7 @@ namespace DaldaNor.Models
         {
             try
             {
-                string buildURLString = ""; ; ; ;
+                string buildURLString = "";
                 buildURLString += "http" + "s";
                 buildURLString += "://" + Settings.ServerURL;
                 buildURLString += "/NPlan/GetViewBorne";

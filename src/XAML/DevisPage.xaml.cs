@@ -65,7 +65,7 @@ namespace DaldaNor.XAML
 
                 foreach (Devis obj in App.arrDevis)
                 {
-                    if (obj.Type2 == lstDevis[j].ToString())
+                    if (obj.Type2 == lstDevis[j])
                         lstTemp.Add(obj);
                 }
 
@@ -90,7 +90,7 @@ namespace DaldaNor.XAML
 
                     Label item1 = new Label()
                     {
-                        Text = lstDevis[j].ToString(),
+                        Text = lstDevis[j],
                         VerticalTextAlignment = Xamarin.Forms.TextAlignment.Center,
                         FontSize = 20
                     };

@@ -55,7 +55,7 @@ namespace DaldaNor.XAML
             accordion.Items.Clear();
             for (int i = 0; i < lstTypes.Count; i++)
             {
-                lstProcedures = App.planRepository.GetProcedureByTypes(lstTypes[i].ToString()); //Obtenir la liste des Procedures
+                lstProcedures = App.planRepository.GetProcedureByTypes(lstTypes[i]); //Obtenir la liste des Procedures
                 if (lstProcedures != null)
                 {
                     AccordionItem item = new AccordionItem();
@@ -68,7 +68,7 @@ namespace DaldaNor.XAML
                         CornerRadius = 10,
                         Content = new Label
                         {
-                            Text = lstTypes[i].ToString(),
+                            Text = lstTypes[i],
                             VerticalTextAlignment = TextAlignment.Center,
                             FontSize = 20
                         }
@@ -101,7 +101,7 @@ namespace DaldaNor.XAML
                         lbl3.SetBinding(Label.TextProperty, "Description");
                         stk1.Children.Add(lbl3);
                         StackLayout stk7 = new StackLayout { Orientation = StackOrientation.Horizontal, HorizontalOptions = LayoutOptions.FillAndExpand };
-                        Label lbl1 = new Label { }; ;
+                        Label lbl1 = new Label { };
                         lbl1.SetBinding(Label.TextProperty, "NomFichier");
                         lbl1.HorizontalOptions = LayoutOptions.StartAndExpand;
                         stk7.Children.Add(lbl1);

@@ -29,7 +29,7 @@ namespace DaldaNor
         /// </summary>
         public const string STR_I_ICON = "fas-info";
         public const string HEX_I_ICON = "\uf129";
-        public const string STR_UPLAO_ICON = "fas-upload";
+        public const string STR_UPLOAD_ICON = "fas-upload";
         public const string HEX_UPLOAD_ICON = "\uf093";
         public const string STR_BOOK_ICON = "fas-book";
         public const string HEX_BOOK_ICON = "\uf02d";
@@ -134,7 +134,7 @@ namespace DaldaNor
         public static PlanRepository planRepository { get; set; }
         public static PlanManager planManager { get; set; }
         public static Plan selectedPlan { get; set; }
-        public static Plan selectedProdecure { get; set; }
+        public static Plan selectedProcedure { get; set; }
         public static IPrintDocument selectedPDF { get; set; }
         public static Usager loggedUsager { get; set; }
         public static bool blnNewRelease = false;

@@ -1346,14 +1346,14 @@ namespace DaldaNor
                 switch (t.Name)
                 {
                     case "PDFsPage":
-                        IconToolbarItem mRotate = new IconToolbarItem()
+                        IconToolbarItem mPrint = new IconToolbarItem()
                         {
                             IconImageSource = "fas-print",
                             Text = AppResource.strPrint,
                             Order = ToolbarItemOrder.Primary,
                             CommandParameter = "Print"
                         };
-                        actions.Add(mRotate);
+                        actions.Add(mPrint);
                         IconToolbarItem mDownload = new IconToolbarItem()
                         {
                             IconImageSource = "fas-download",

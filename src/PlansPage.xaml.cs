@@ -489,7 +489,7 @@ namespace DaldaNor
             return fullPath.StartsWith(prefix, StringComparison.Ordinal) ? fullPath : null;
         }
 
-        private bool FilterReports(object obj)
+        private bool FilterPlans(object obj)
         {
             try
             {
@@ -529,7 +529,7 @@ namespace DaldaNor
             {
                 if (plangrid.View != null)
                 {
-                    this.plangrid.View.Filter = FilterReports;
+                    this.plangrid.View.Filter = FilterPlans;
                     this.plangrid.View.RefreshFilter();
                 }
             }

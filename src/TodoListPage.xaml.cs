@@ -24,9 +24,9 @@ namespace DaldaNor
         {
             try
             {
-                var ContentPage = new MapPage();
-                App.masterPage.SetPageMenu(ContentPage.GetType(), ContentPage);
-                await App.masterPage.OpenDetailContentPageAsync(ContentPage, true);
+                var mp = new MapPage();
+                App.masterPage.SetPageMenu(mp.GetType(), mp);
+                await App.masterPage.OpenDetailContentPageAsync(mp, true);
             }
             catch(Exception ex)
             {

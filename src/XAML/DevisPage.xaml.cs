@@ -54,18 +54,18 @@ namespace DaldaNor.XAML
 
         private void GenerateAccordionDevis()
         {
-            List <string> lstDevis = App.planRepository.GetDistinctDevisTypes();
+            List <string> lstTypes = App.planRepository.GetDistinctDevisTypes();
             List<Devis> lstTemp = new List<Devis>();
 
             accordion.Items.Clear();
 
-            for (int j = 0; j < lstDevis.Count; j++)
+            for (int j = 0; j < lstTypes.Count; j++)
             {
                 lstTemp = new List<Devis>();
 
                 foreach (Devis obj in App.arrDevis)
                 {
-                    if (obj.Type2 == lstDevis[j])
+                    if (obj.Type2 == lstTypes[j])
                         lstTemp.Add(obj);
                 }
 
@@ -88,14 +88,14 @@ namespace DaldaNor.XAML
                         Padding = new Thickness(3)
                     };
 
-                    Label item1 = new Label()
+                    Label lblType = new Label()
                     {
-                        Text = lstDevis[j],
+                        Text = lstTypes[j],
                         VerticalTextAlignment = Xamarin.Forms.TextAlignment.Center,
                         FontSize = 20
                     };
 
-                    frHeader.Content = item1;
+                    frHeader.Content = lblType;
 
                     grdHeader.Children.Add(frHeader);
 

@@ -74,16 +74,16 @@ namespace DaldaNor.XAML
                         }
                     };
                     grid.Children.Add(frame);
-                    StackLayout buttonContainer = new StackLayout { Orientation = StackOrientation.Vertical, VerticalOptions = LayoutOptions.Start, Padding = new Thickness(20, 5, 40, 5), Margin = new Thickness(10), HeightRequest = 400 }; //Button container
+                    StackLayout listContainer = new StackLayout { Orientation = StackOrientation.Vertical, VerticalOptions = LayoutOptions.Start, Padding = new Thickness(20, 5, 40, 5), Margin = new Thickness(10), HeightRequest = 400 }; //List container
 
                     #region Listview de la procedure
                     var listview = new ListView();
 
-                    DataTemplate HeaderTemplates = new DataTemplate(() => //Template footer
+                    DataTemplate FooterTemplates = new DataTemplate(() => //Template footer
                     {
-                        Label headerLabel = new Label { };
+                        Label footerLabel = new Label { };
 
-                        return headerLabel;
+                        return footerLabel;
                     });
                     DataTemplate CellTemplates = new DataTemplate(() => //Template des cellules
                     {
@@ -96,27 +96,27 @@ namespace DaldaNor.XAML
                             Margin = new Thickness(5),
                             Padding = new Thickness(3.0),
                         };
-                        StackLayout stk1 = new StackLayout() { Orientation = StackOrientation.Vertical, Padding = new Thickness(5) };
-                        Label lbl3 = new Label { FontAttributes = FontAttributes.Bold };
-                        lbl3.SetBinding(Label.TextProperty, "Description");
-                        stk1.Children.Add(lbl3);
-                        StackLayout stk7 = new StackLayout { Orientation = StackOrientation.Horizontal, HorizontalOptions = LayoutOptions.FillAndExpand };
-                        Label lbl1 = new Label { };
-                        lbl1.SetBinding(Label.TextProperty, "NomFichier");
-                        lbl1.HorizontalOptions = LayoutOptions.StartAndExpand;
-                        stk7.Children.Add(lbl1);
-                        Label lbl2 = new Label { };
-                        lbl2.SetBinding(Label.TextProperty, "DateCreation");
-                        lbl2.HorizontalOptions = LayoutOptions.EndAndExpand;
-                        stk7.Children.Add(lbl2);
+                        StackLayout stkContent = new StackLayout() { Orientation = StackOrientation.Vertical, Padding = new Thickness(5) };
+                        Label lblDesc = new Label { FontAttributes = FontAttributes.Bold };
+                        lblDesc.SetBinding(Label.TextProperty, "Description");
+                        stkContent.Children.Add(lblDesc);
+                        StackLayout stkFichierDate = new StackLayout { Orientation = StackOrientation.Horizontal, HorizontalOptions = LayoutOptions.FillAndExpand };
+                        Label lblFichier = new Label { };
+                        lblFichier.SetBinding(Label.TextProperty, "NomFichier");
+                        lblFichier.HorizontalOptions = LayoutOptions.StartAndExpand;
+                        stkFichierDate.Children.Add(lblFichier);
+                        Label lblDate = new Label { };
+                        lblDate.SetBinding(Label.TextProperty, "DateCreation");
+                        lblDate.HorizontalOptions = LayoutOptions.EndAndExpand;
+                        stkFichierDate.Children.Add(lblDate);
                         if (Device.RuntimePlatform == "iOS")
                         {
-                            lbl2.FontSize = 14;
-                            lbl1.FontSize = 14;
-                            lbl3.FontSize = 16;
+                            lblDate.FontSize = 14;
+                            lblFichier.FontSize = 14;
+                            lblDesc.FontSize = 16;
                         }
-                        stk1.Children.Add(stk7);
-                        cellFrame.Content = stk1;
+                        stkContent.Children.Add(stkFichierDate);
+                        cellFrame.Content = stkContent;
 
                         var tapGestureRecognizer = new TapGestureRecognizer();
                         tapGestureRecognizer.NumberOfTapsRequired = 1;
@@ -137,16 +137,16 @@ namespace DaldaNor.XAML
                     listview.SeparatorColor = Color.Transparent;
                     listview.BackgroundColor = Color.Transparent;
                     listview.ItemTemplate = CellTemplates;
-                    listview.FooterTemplate = HeaderTemplates;
+                    listview.FooterTemplate = FooterTemplates;
 
                     listview.ItemsSource = lstProcedures;
                     listview.HasUnevenRows = true;
                     listview.Margin = new Thickness(5);
-                    buttonContainer.Children.Add(listview);
+                    listContainer.Children.Add(listview);
                     #endregion
 
                     item.Header = grid;
-                    item.Content = buttonContainer;
+                    item.Content = listContainer;
                     accordion.Items.Add(item);
                 }
             }

@@ -11,7 +11,7 @@ namespace DaldaNor.Helpers
     /// </summary>
     public static class MyEncryption
     {
-        const int ADMIN_RIGHT = 2;
+        public const int ADMIN_RIGHT = 2;
         static readonly byte[] Salt = Encoding.UTF8.GetBytes("DaldaNor.Usager");
         const string PassPhrase = "DaldaNor.Usager.Hash";
 

@@ -48,7 +48,7 @@ namespace DaldaNor.XAML
                                 }
                                 App.loggedUsager = user;
                                 App.SetMainMenu();
-                                if ((int.Parse(strUserInfo[1]) & 2) == 2)
+                                if ((int.Parse(strUserInfo[1]) & MyEncryption.ADMIN_RIGHT) == MyEncryption.ADMIN_RIGHT)
                                     App.IsAdmin = true;
                                 App.masterPage.SetStatusMessage(AppResource.strWelcome + " " + user.Nom, false, new Exception());
                                 Settings.UserName = user.Email;

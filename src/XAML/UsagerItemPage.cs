@@ -55,7 +55,7 @@ namespace DaldaNor.XAML
             {
                 int rights = int.Parse(MyEncryption.DecryptHash(usager.Hash).Split(';')[1]);
                 if (App.IsAdmin)
-                    rights = chkAdmin.IsToggled ? rights | 2 : rights & ~2;
+                    rights = chkAdmin.IsToggled ? rights | MyEncryption.ADMIN_RIGHT : rights & ~MyEncryption.ADMIN_RIGHT;
                 usager.Nom = txtNom.Text;
                 usager.Email = txtEmail.Text;
                 usager.Hash = MyEncryption.EncryptHash(txtPassword.Text, rights);

@@ -1328,9 +1328,6 @@ namespace DaldaNor
                     resizedImage = resized;
                     MemoryStream mem = new MemoryStream(resizedImage);
                     var resultat = DependencyService.Get<IDependency>().SaveFile(mem, App.selectedNiveauItem.fileName, "cartes");
-
-                    fs.Close();
-                    fs.Dispose();
                 }, TaskScheduler.FromCurrentSynchronizationContext());
             }
             catch (Exception ex)
